@@ -45,7 +45,7 @@ namespace HistorianApiConnection
                     tp = typeof(double);
                     break;
                 case HDATagValueType.HDA_TVTYPE_INT64:
-                    tp = typeof(short);
+                    tp = typeof(long);
                     break;
                 case HDATagValueType.HDA_TVTYPE_UINT32:
                     tp = typeof(int);

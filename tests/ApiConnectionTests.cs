@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using Xunit;
 
@@ -44,6 +45,22 @@ namespace HistorianApiConnection
 
             connection.Dispose();
             Assert.False(HistorianStub.SendLogMessage(2, "x"));
+        }
+
+        [Theory]
+        [InlineData(HDATagValueType.HDA_TVTYPE_INT64, typeof(long))]
+        [InlineData(HDATagValueType.HDA_TVTYPE_TIME, typeof(DateTime))]
+        public unsafe void CreateDataTableTypesValueByTagType(HDATagValueType type, Type valueType)
+        {
+            DataTable table;
+            fixed (char* name = "Count")
+            {
+                table = ApiConnection.GetApiConnection().CreateDataTable(name, type);
+            }
+
+            Assert.Equal("Count", table.TableName);
+            Assert.Equal(new[] { "Value", "Quality", "Timestamp" }, new[] { table.Columns[0].ColumnName, table.Columns[1].ColumnName, table.Columns[2].ColumnName });
+            Assert.Equal(new[] { valueType, typeof(short), typeof(DateTime) }, new[] { table.Columns[0].DataType, table.Columns[1].DataType, table.Columns[2].DataType });
         }
     }
 }
