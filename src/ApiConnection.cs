@@ -36,7 +36,7 @@ namespace HistorianApiConnection
             switch (type)
             {
                 case HDATagValueType.HDA_TVTYPE_INT16:
-                    tp = typeof(float);
+                    tp = typeof(short);
                     break;
                 case HDATagValueType.HDA_TVTYPE_REAL32:
                     tp = typeof(float);
@@ -48,7 +48,7 @@ namespace HistorianApiConnection
                     tp = typeof(long);
                     break;
                 case HDATagValueType.HDA_TVTYPE_UINT32:
-                    tp = typeof(int);
+                    tp = typeof(uint);
                     break;
                 case HDATagValueType.HDA_TVTYPE_TEXT8:
                     tp = typeof(string);

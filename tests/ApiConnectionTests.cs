@@ -49,6 +49,7 @@ namespace HistorianApiConnection
 
         [Theory]
         [InlineData(HDATagValueType.HDA_TVTYPE_INT64, typeof(long))]
+        [InlineData(HDATagValueType.HDA_TVTYPE_UINT32, typeof(uint))]
         [InlineData(HDATagValueType.HDA_TVTYPE_TIME, typeof(DateTime))]
         public unsafe void CreateDataTableTypesValueByTagType(HDATagValueType type, Type valueType)
         {
