@@ -146,9 +146,9 @@ namespace HistorianApiConnection
         /// The handler is copied to a local so that an unsubscribe between the null check and the
         /// call cannot leave it null.
         /// </summary>
-        protected void raise_OnTagAdded(string value0) { TagsAddedNotification handler = _tagNotification; if (handler != null) handler(value0); }
+        protected void raise_OnTagAdded(string tagName) { TagsAddedNotification handler = _tagNotification; if (handler != null) handler(tagName); }
         public event TagsDeletedNotification OnTagDeleted { [MethodImpl(MethodImplOptions.Synchronized)] add { _deletedNotification += value; } [MethodImpl(MethodImplOptions.Synchronized)] remove { _deletedNotification -= value; } }
-        protected void raise_OnTagDeleted(string value0) { TagsDeletedNotification handler = _deletedNotification; if (handler != null) handler(value0); }
+        protected void raise_OnTagDeleted(string tagName) { TagsDeletedNotification handler = _deletedNotification; if (handler != null) handler(tagName); }
 
 
         protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
