@@ -151,7 +151,7 @@ namespace HistorianApiConnection
         protected void raise_OnTagDeleted(string tagName) { TagsDeletedNotification handler = _deletedNotification; if (handler != null) handler(tagName); }
 
 
-        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {
